@@ -1,0 +1,92 @@
+using System;
+
+/// <summary>
+/// DB接続エラー
+/// </summary>
+/// <remarks>
+/// データベースとの接続に失敗した場合のエラーで、再試行または、システムの再起動をすすめるものが発生したときに使用します。例：DB接続していない。接続文字列がおかしいなど
+/// </remarks>
+public class ExceptionDbConnect : MessageDialogErrorException
+{
+    #region コンストラクタ
+
+    /// <summary>
+    /// エラーメッセージのみ設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    public ExceptionDbConnect(string strMessage)
+        : base(strMessage)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージとラッピングするエラー情報を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    public ExceptionDbConnect(string strMessage, Exception expError)
+        : base(strMessage, expError)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージとラッピングするエラー情報とエラーが発生したSQL文を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    /// <param name="strSQL">エラーが発生したSQL文</param>
+    public ExceptionDbConnect(string strMessage, Exception expError, string strSQL)
+        : base(strMessage, expError, strSQL)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージと、データベースのインデックス番号を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="intDatabaseIndex">データベースのインデックス番号</param>
+    public ExceptionDbConnect(string strMessage, int intDatabaseIndex)
+        : base(strMessage, intDatabaseIndex)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージと、データベースのインデックス番号とラッピングするエラー情報を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    /// <param name="intDatabaseIndex">データベースのインデックス番号</param>
+    public ExceptionDbConnect(string strMessage, Exception expError, int intDatabaseIndex) 
+        : base(strMessage, expError, intDatabaseIndex)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージと、データベースのインデックス番号とラッピングするエラー情報とエラーが発生したSQL文を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    /// <param name="strSQL">エラーが発生したSQL文</param>
+    /// <param name="intDatabaseIndex">データベースのインデックス番号</param>
+    public ExceptionDbConnect(string strMessage, Exception expError, string strSQL, int intDatabaseIndex)
+        : base(strMessage, expError, strSQL, intDatabaseIndex)
+    {
+    }
+
+    #endregion コンストラクタ
+
+    /// <summary>
+    /// エラーの種別
+    /// </summary>
+    /// <returns>ErrorActionKind.DB_CONNECT を返却します。</returns>
+    public override ErrorActionKind ActionKind
+    {
+        get
+        {
+            // Marks the error as a connection failure, where a retry or restart is the expected
+            // response.
+            return ErrorActionKind.DB_CONNECT;
+        }
+    }
+
+}

@@ -1,0 +1,91 @@
+using System;
+
+
+/// <summary>
+/// DB更新系エラー
+/// </summary>
+/// <remarks>
+/// UPDATE、DELETE、INSERT文を実行したときにエラーが発生したときに使用します。
+/// </remarks>
+public class ExceptionDbUpdate : MessageDialogErrorException
+{
+    #region コンストラクタ
+
+    /// <summary>
+    /// エラーメッセージのみ設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    public ExceptionDbUpdate(string strMessage)
+        : base(strMessage)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージとラッピングするエラー情報を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    public ExceptionDbUpdate(string strMessage, Exception expError)
+        : base(strMessage, expError)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージとラッピングするエラー情報とエラーが発生したSQL文を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    /// <param name="strSQL">エラーが発生したSQL文</param>
+    public ExceptionDbUpdate(string strMessage, Exception expError, string strSQL)
+        : base(strMessage, expError, strSQL)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージと、データベースのインデックス番号を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="intDatabaseIndex">データベースのインデックス番号</param>
+    public ExceptionDbUpdate(string strMessage, int intDatabaseIndex)
+        : base(strMessage, intDatabaseIndex)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージと、データベースのインデックス番号とラッピングするエラー情報を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    /// <param name="intDatabaseIndex">データベースのインデックス番号</param>
+    public ExceptionDbUpdate(string strMessage, Exception expError, int intDatabaseIndex) 
+        : base(strMessage, expError, intDatabaseIndex)
+    {
+    }
+
+    /// <summary>
+    /// エラーメッセージと、データベースのインデックス番号とラッピングするエラー情報とエラーが発生したSQL文を設定するコンストラクタ
+    /// </summary>
+    /// <param name="strMessage">エラーメッセージ</param>
+    /// <param name="expError">ラッピングするエラー情報</param>
+    /// <param name="strSQL">エラーが発生したSQL文</param>
+    /// <param name="intDatabaseIndex">データベースのインデックス番号</param>
+    public ExceptionDbUpdate(string strMessage, Exception expError, string strSQL, int intDatabaseIndex)
+        : base(strMessage, expError, strSQL, intDatabaseIndex)
+    {
+    } 
+    #endregion コンストラクタ
+
+    /// <summary>
+    /// エラーの種別
+    /// </summary>
+    /// <returns>ErrorActionKind.DB_UPDATE を返却します。</returns>
+    public override ErrorActionKind ActionKind
+    {
+        get
+        {
+            // Marks the error as a failure while writing data.
+            return ErrorActionKind.DB_UPDATE;
+        }
+    }
+
+}
