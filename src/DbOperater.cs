@@ -73,7 +73,7 @@ public class DbOperater
         {
             database.CreatConnection();
             database.OpenConnection(database.GetSettingDatabaseKind() == DatabaseKind.MdbJet);
-            transactions = database.GetDataTransaction();
+            transactions = database.GetDataTransaction(IsolationLevel.Unspecified);
             commands = database.GetDataCommand();
 
             // Binds each command to the transaction with the same index; commands beyond the

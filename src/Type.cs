@@ -74,6 +74,15 @@ using System;
         Normal = 3,
     }
 
+    /// <summary>メイン/サブの添字</summary>
+    public enum SpecIndexVal
+    {
+        /// <summary>メイン</summary>
+        Main = 0,
+        /// <summary>サブ</summary>
+        Sub = 1
+    }
+
     public enum GenderType
     {
         Female,
