@@ -108,6 +108,7 @@ namespace TicketingServer
 
             foreach (TcpSession session in sessions.Keys.ToList())
             {
+                bool broken = false;
                 try
                 {
                     session.Poll();
@@ -118,11 +119,12 @@ namespace TicketingServer
                 }
                 catch (Exception ex)
                 {
+                    // A connection that fails to read is dropped like a closed one.
                     MyLogger.Logging("発券君", "受信", ex.Message);
-                    session.Close();
+                    broken = true;
                 }
 
-                if (session.closed)
+                if (broken || session.closed)
                 {
                     DgvItem item = sessions[session];
                     if (item != null)
