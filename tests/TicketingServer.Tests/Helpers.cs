@@ -113,13 +113,14 @@ public static class Built
 public class StandIn : IDisposable
 {
     public const int Port = 14331;
+    private readonly string folder = Built.NewFolder();
     private readonly Child child;
 
     public StandIn()
     {
         string dll = Path.Combine(Built.Root, "stubs", "SqlServerStandIn", "bin", Built.Configuration, "net10.0", "SqlServerStandIn.dll");
         string schema = Path.Combine(Built.Root, "src", "TicketingServer", "Schema.sql");
-        child = new Child("dotnet", $"\"{dll}\" {Port} test.db \"{schema}\"", Built.NewFolder());
+        child = new Child("dotnet", $"\"{dll}\" {Port} test.db \"{schema}\"", folder);
         child.WaitFor("SQL Server stand-in:");
     }
 
@@ -134,6 +135,7 @@ public class StandIn : IDisposable
     public void Dispose()
     {
         child.Dispose();
+        Directory.Delete(folder, true);
     }
 }
 
@@ -181,6 +183,7 @@ public class BuiltProgram : IDisposable
     public void Dispose()
     {
         Child.Dispose();
+        Directory.Delete(Folder, true);
     }
 }
 
