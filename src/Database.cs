@@ -256,7 +256,7 @@ public class Database
 
         try
         {
-            switch (this.mKind)
+            switch (enmKind)
             {
                 case DatabaseKind.SqlServer:
                     this.mSql.CloseConnection(false);
@@ -1453,7 +1453,7 @@ public class Database
             // TOP 1 is enough because only the column set of the result is needed. A table with no
             // rows still returns its columns.
             strSql = "SELECT TOP 1 * FROM " + strTableName + ";";
-            dtbTable = this.GetDataTable(strSql);
+            dtbTable = this.GetDataTable(enmKind, strSql);
 
             for (int intIndex = 0; intIndex <= strColNames.Length - 1; intIndex++)
             {
@@ -1793,7 +1793,7 @@ public class Database
 
         ConnectionStringSettings cssConstringSetting = new ConnectionStringSettings();       // 接続文字列設定
         cssConstringSetting.Name = mdbKey;               // キー名
-        cssConstringSetting.ProviderName = "System.Data.OleDbClient";   // プロバイダ名
+        cssConstringSetting.ProviderName = "System.Data.OleDb";   // プロバイダ名
         cssConstringSetting.ConnectionString = bldBuilder.ConnectionString;      // 接続文字列
 
         cnfAppConfig.ConnectionStrings.ConnectionStrings.Add(cssConstringSetting);
@@ -2298,9 +2298,7 @@ public class Database
         {
             try
             {
-                // CloseConnection uses mKind, not enmKind. The two match whenever the kind in use
-                // is the one being checked.
-                this.CloseConnection();
+                this.CloseConnection(enmKind);
             }
             catch (MessageDialogErrorException ex)
             {

@@ -325,11 +325,16 @@ public class DatabaseOperateJet : IDatabaseOperate
     public DataTable GetDataTable(string strSql)
     {
         OleDbCommand    cmdCommand  = (OleDbCommand)this.GetDataCommand(strSql);
-        DataTable       dtbTable    = this.GetDataTable(cmdCommand);
+        DataTable       dtbTable    = null;
 
-        // The table is already filled, so the command can be disposed before returning.
-        cmdCommand.Dispose();
-        cmdCommand  = null;
+        try {
+            dtbTable    = this.GetDataTable(cmdCommand);
+        }
+        finally {
+            // The command is disposed whether the table was filled or the read failed.
+            cmdCommand.Dispose();
+            cmdCommand  = null;
+        }
         return dtbTable;
     }
 

@@ -254,10 +254,15 @@ internal class DatabaseOperateSql : IDatabaseOperate
     public DataTable GetDataTable(string strSql)
     {
         SqlCommand  cmdCommand  = (SqlCommand)this.GetDataCommand(strSql);
-        DataTable   dtbTable    = this.GetDataTable(cmdCommand);
+        DataTable   dtbTable    = null;
 
-        cmdCommand.Dispose();
-        cmdCommand  = null;
+        try {
+            dtbTable    = this.GetDataTable(cmdCommand);
+        }
+        finally {
+            cmdCommand.Dispose();
+            cmdCommand  = null;
+        }
         return dtbTable;
     }
 
