@@ -176,17 +176,17 @@ public class Database
         // Resources.DefaultConfigUse decides whether the default configuration file is kept. Any
         // value that is not "true" or "false" counts as false, which means the exe-specific file
         // below is looked for.
-        bool bolUseOwnConfig = false;
+        bool bolUseDefaultConfig = false;
         if (TicketingServer.Properties.Resources.DefaultConfigUse != null)
         {
-            if (!bool.TryParse(TicketingServer.Properties.Resources.DefaultConfigUse, out bolUseOwnConfig))
+            if (!bool.TryParse(TicketingServer.Properties.Resources.DefaultConfigUse, out bolUseDefaultConfig))
             {
-                bolUseOwnConfig = false;      // デフォルト値に戻す
+                bolUseDefaultConfig = false;      // デフォルト値に戻す
             }
         }
 
         string strOwnConfigPath = string.Empty;
-        if (!bolUseOwnConfig)
+        if (!bolUseDefaultConfig)
         {
             // The first file name is tried first, then the older one. If neither exists, the path
             // is emptied so the default configuration stays in effect.
@@ -205,7 +205,7 @@ public class Database
         // The configuration file is switched before any ConfigurationManager read in this class.
         // It must happen before the first read, because values already cached by
         // ConfigurationManager are not reloaded.
-        if (!bolUseOwnConfig & strOwnConfigPath.Length > 0)
+        if (!bolUseDefaultConfig & strOwnConfigPath.Length > 0)
         {
             // 暫定対応 : Configファイル名を切り替えられるようにしておく
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", strOwnConfigPath);
