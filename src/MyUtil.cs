@@ -19,7 +19,7 @@ public static class MyUtil
     /// <summary>
     /// 列挙型で色が分かるなら簡潔に変換する
     /// </summary>
-    /// <param name="ct">ColorTypelet</param>
+    /// <param name="ct">色の種類</param>
     public static System.Drawing.Color GetColorObject(ColorType ct)
     {
         System.Drawing.Color color;
