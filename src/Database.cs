@@ -890,32 +890,32 @@ public class Database
         {
             case DatabaseKind.SqlServer:
                 tsnTransaction = new DbTransaction[1];
-                // The transaction is opened at the fixed level for each kind, which matches
-                // SQL_ISOLATIONLEVEL and JET_ISOLATIONLEVEL; the enmLevel argument is not read.
-                tsnTransaction[(int)SpecIndexVal.Main] = this.mSql.GetDataTransaction(IsolationLevel.Serializable);
+                // The transaction is opened at the fixed level for each kind, SQL_ISOLATIONLEVEL
+                // or JET_ISOLATIONLEVEL; the enmLevel argument is not read.
+                tsnTransaction[(int)SpecIndexVal.Main] = this.mSql.GetDataTransaction(SQL_ISOLATIONLEVEL);
                 break;
             case DatabaseKind.MdbJet:
                 tsnTransaction = new DbTransaction[1];
-                tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataTransaction(IsolationLevel.ReadCommitted);
+                tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataTransaction(JET_ISOLATIONLEVEL);
                 break;
             case DatabaseKind.MdbJetDouble:
                 switch (this.mOperateState)
                 {
                     case DatabaseOperateState.AliveMain:
                         tsnTransaction = new DbTransaction[1];
-                        tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataTransaction(IsolationLevel.ReadCommitted);
+                        tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataTransaction(JET_ISOLATIONLEVEL);
                         break;
                     case DatabaseOperateState.AliveSub:
                         tsnTransaction = new DbTransaction[1];
-                        tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Sub].GetDataTransaction(IsolationLevel.ReadCommitted);
+                        tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Sub].GetDataTransaction(JET_ISOLATIONLEVEL);
                         break;
                     default:
                         // One transaction is returned per live file, in the same order as
                         // GetDataAdapter and GetDataCommand, so element i of each array belongs to
                         // the same file.
                         tsnTransaction = new DbTransaction[2];
-                        tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataTransaction(IsolationLevel.ReadCommitted);
-                        tsnTransaction[(int)SpecIndexVal.Sub] = this.mMdb[(int)SpecIndexVal.Sub].GetDataTransaction(IsolationLevel.ReadCommitted);
+                        tsnTransaction[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataTransaction(JET_ISOLATIONLEVEL);
+                        tsnTransaction[(int)SpecIndexVal.Sub] = this.mMdb[(int)SpecIndexVal.Sub].GetDataTransaction(JET_ISOLATIONLEVEL);
                         break;
                 }
                 break;
