@@ -382,9 +382,9 @@ public class DatabaseOperateJet : IDatabaseOperate
                         // With cnt at 0, 1 and 2 the loop waits and retries. At cnt 3 the error is
                         // kept and the loop stops, so the worst case waits 1.5 seconds before
                         // throwing.
-                        if (3 > cnt) {
+                        if (Database.UPDATE_RETRY_COUNT > cnt) {
                             // 500[msec]待つ
-                            System.Threading.Thread.Sleep(500);
+                            System.Threading.Thread.Sleep(Database.UPDATE_RETRY_SLEEP);
                             // The continue still passes through the finally block, so each
                             // attempt's adapter is disposed before the next one is built.
                             continue;
