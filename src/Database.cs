@@ -215,13 +215,13 @@ public class Database
 
         this.mSql = new DatabaseOperateSql();
         this.mMdb = new DatabaseOperateJet[2];
-        this.mMdb[0] = new DatabaseOperateJet();
-        this.mMdb[1] = new DatabaseOperateJet();
+        this.mMdb[(int)SpecIndexVal.Main] = new DatabaseOperateJet();
+        this.mMdb[(int)SpecIndexVal.Sub] = new DatabaseOperateJet();
 
         // これらと使用先で差があるっぽいので、初期化時に修正
         this.mSql.Index = (int)SpecIndexVal.Main;
-        this.mMdb[0].Index = (int)SpecIndexVal.Main;
-        this.mMdb[1].Index = (int)SpecIndexVal.Sub;
+        this.mMdb[(int)SpecIndexVal.Main].Index = (int)SpecIndexVal.Main;
+        this.mMdb[(int)SpecIndexVal.Sub].Index = (int)SpecIndexVal.Sub;
 
     }
 
@@ -229,8 +229,8 @@ public class Database
     ~Database()
     {
         this.mSql = null;
-        this.mMdb[0] = null;
-        this.mMdb[1] = null;
+        this.mMdb[(int)SpecIndexVal.Main] = null;
+        this.mMdb[(int)SpecIndexVal.Sub] = null;
         this.mMdb = null;
     }
 
@@ -262,7 +262,7 @@ public class Database
                     this.mSql.CloseConnection(false);
                     break;
                 case DatabaseKind.MdbJet:
-                    this.mMdb[0].CloseConnection(isMdb);
+                    this.mMdb[(int)SpecIndexVal.Main].CloseConnection(isMdb);
                     break;
                 case DatabaseKind.MdbJetDouble:
                     // OperateState is tested as flags. Normal is handled as neither flag being set
@@ -270,11 +270,11 @@ public class Database
                     // the other members branch on the exact state value instead.
                     if ((this.mOperateState & DatabaseOperateState.AliveMain) == DatabaseOperateState.AliveMain)
                     {
-                        this.mMdb[0].CloseConnection(isMdb);
+                        this.mMdb[(int)SpecIndexVal.Main].CloseConnection(isMdb);
                     }
                     if ((this.mOperateState & DatabaseOperateState.AliveSub) == DatabaseOperateState.AliveSub)
                     {
-                        this.mMdb[1].CloseConnection(isMdb);
+                        this.mMdb[(int)SpecIndexVal.Sub].CloseConnection(isMdb);
                     }
                     break;
             }
@@ -302,15 +302,15 @@ public class Database
             case DatabaseKind.SqlServer:
                 return this.mSql.ConcatDatabaseName(strTableName);
             case DatabaseKind.MdbJet:
-                return this.mMdb[0].ConcatDatabaseName(strTableName);
+                return this.mMdb[(int)SpecIndexVal.Main].ConcatDatabaseName(strTableName);
             case DatabaseKind.MdbJetDouble:
                 if ((this.mOperateState & DatabaseOperateState.AliveMain) == DatabaseOperateState.AliveMain)
                 {
-                    return this.mMdb[0].ConcatDatabaseName(strTableName);
+                    return this.mMdb[(int)SpecIndexVal.Main].ConcatDatabaseName(strTableName);
                 }
                 else
                 {
-                    return this.mMdb[1].ConcatDatabaseName(strTableName);
+                    return this.mMdb[(int)SpecIndexVal.Sub].ConcatDatabaseName(strTableName);
                 }
             default:
                 return strTableName;
