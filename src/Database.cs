@@ -713,27 +713,27 @@ public class Database
         {
             case DatabaseKind.SqlServer:
                 darAdapter = new DbDataAdapter[1];
-                darAdapter[(int)SpecIndexVal.Main] = this.mSql.GetDataAdapter((SqlCommand)cmdCommand);
+                darAdapter[(int)SpecIndexVal.Main] = this.mSql.GetDataAdapter(cmdCommand);
                 break;
             case DatabaseKind.MdbJet:
                 darAdapter = new DbDataAdapter[1];
-                darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataAdapter((OleDbCommand)cmdCommand);
+                darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataAdapter(cmdCommand);
                 break;
             case DatabaseKind.MdbJetDouble:
                 switch (this.mOperateState)
                 {
                     case DatabaseOperateState.AliveMain:
                         darAdapter = new DbDataAdapter[1];
-                        darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataAdapter((OleDbCommand)cmdCommand);
+                        darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataAdapter(cmdCommand);
                         break;
                     case DatabaseOperateState.AliveSub:
                         darAdapter = new DbDataAdapter[1];
-                        darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Sub].GetDataAdapter((OleDbCommand)cmdCommand);
+                        darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Sub].GetDataAdapter(cmdCommand);
                         break;
                     default:
                         darAdapter = new DbDataAdapter[2];
-                        darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataAdapter((OleDbCommand)cmdCommand);
-                        darAdapter[(int)SpecIndexVal.Sub] = this.mMdb[(int)SpecIndexVal.Sub].GetDataAdapter((OleDbCommand)cmdCommand);
+                        darAdapter[(int)SpecIndexVal.Main] = this.mMdb[(int)SpecIndexVal.Main].GetDataAdapter(cmdCommand);
+                        darAdapter[(int)SpecIndexVal.Sub] = this.mMdb[(int)SpecIndexVal.Sub].GetDataAdapter(cmdCommand);
                         break;
                 }
                 break;
@@ -856,17 +856,17 @@ public class Database
         switch (enmKind)
         {
             case DatabaseKind.SqlServer:
-                return this.mSql.GetDataTable((SqlCommand)cmdCommand);
+                return this.mSql.GetDataTable(cmdCommand);
             case DatabaseKind.MdbJet:
-                return this.mMdb[(int)SpecIndexVal.Main].GetDataTable((OleDbCommand)cmdCommand);
+                return this.mMdb[(int)SpecIndexVal.Main].GetDataTable(cmdCommand);
             case DatabaseKind.MdbJetDouble:
                 if ((this.mOperateState & DatabaseOperateState.AliveMain) == DatabaseOperateState.AliveMain)
                 {
-                    return this.mMdb[(int)SpecIndexVal.Main].GetDataTable((OleDbCommand)cmdCommand);
+                    return this.mMdb[(int)SpecIndexVal.Main].GetDataTable(cmdCommand);
                 }
                 else
                 {
-                    return this.mMdb[(int)SpecIndexVal.Sub].GetDataTable((OleDbCommand)cmdCommand);
+                    return this.mMdb[(int)SpecIndexVal.Sub].GetDataTable(cmdCommand);
                 }
             default:
                 return null;
