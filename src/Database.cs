@@ -1900,7 +1900,7 @@ public class Database
     {
         // Turning the sub-server off stores an empty string, which GetSettingUseSubServer reads as
         // false.
-        SaveAppSettings(KEY_USE_SUBSERVER, (pUse ? VALUE_USE_SUBSERVER : "").ToString());
+        SaveAppSettings(KEY_USE_SUBSERVER, pUse ? VALUE_USE_SUBSERVER : "");
     }
 
     public void SaveSettingSubConnectingShowing(string pShowing)
@@ -1940,19 +1940,19 @@ public class Database
     {
         // The comparison ignores case, and a missing key reads as "", so only "USE" in any case
         // enables the sub-server.
-        return (ConfigurationManager.AppSettings[KEY_USE_SUBSERVER] ?? "").ToString().ToUpper() == VALUE_USE_SUBSERVER;
+        return (ConfigurationManager.AppSettings[KEY_USE_SUBSERVER] ?? "").ToUpper() == VALUE_USE_SUBSERVER;
     }
 
     /// <summary>サブサーバー接続中の表示場所 取得</summary>
     public string GetSettingSubConnectingShowing()
     {
-        return (ConfigurationManager.AppSettings[KEY_SUB_CONNECTING_SHOWING] ?? "").ToString();
+        return ConfigurationManager.AppSettings[KEY_SUB_CONNECTING_SHOWING] ?? "";
     }
 
     /// <summary>サブサーバーへのメインMDBアクセス用パスワード取得</summary>
     public string GetSettingSwitchingSubPWD()
     {
-        return (ConfigurationManager.AppSettings[KEY_SWITCHING_SUB_PWD] ?? "").ToString();
+        return ConfigurationManager.AppSettings[KEY_SWITCHING_SUB_PWD] ?? "";
     }
 
     public string GetSettingServerName()
@@ -1975,7 +1975,7 @@ public class Database
 
     public string GetSettingMainMdbSavePath()
     {
-        return (ConfigurationManager.AppSettings[KEY_MAIN_MDB_SAVE_PATH] ?? "").ToString();
+        return ConfigurationManager.AppSettings[KEY_MAIN_MDB_SAVE_PATH] ?? "";
     }
 
     public DatabaseKind GetSettingSubServerDbKind()
