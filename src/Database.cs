@@ -1442,7 +1442,7 @@ public class Database
         bool[] bolReturns;            // 結果
 
         // 初期化
-        bolReturns = new bool[strColNames.Length - 1 + 1];
+        bolReturns = new bool[strColNames.Length];
 
         // テーブルの列情報の取得
         MessageDialogErrorException Ex = null;
@@ -2210,8 +2210,8 @@ public class Database
         }
 
         // 初期化
-        strSchemaNames = new string[strTableNames.Length - 1 + 1];
-        bolHasTables = new bool[strTableNames.Length - 1 + 1];
+        strSchemaNames = new string[strTableNames.Length];
+        bolHasTables = new bool[strTableNames.Length];
 
         for (int intIndex = 0; intIndex <= strTableNames.Length - 1; intIndex++)
         {
