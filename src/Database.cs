@@ -1968,7 +1968,7 @@ public class Database
         if (intIndex < 0)
         { strServer = strData; }
         else
-        { strServer = strData.Substring(0, intIndex); ; }
+        { strServer = strData.Substring(0, intIndex); }
 
         return strServer;
     }

@@ -63,7 +63,7 @@ namespace TicketingServer
                 }
 
                 // ミューテックスを獲得できなかった場合は終了する
-                if ((hasHandle == false))
+                if (!hasHandle)
                 {
                     System.Windows.Forms.MessageBox.Show("既に起動しています。");
                     return;
